@@ -6,8 +6,6 @@ using Parse;
 using System.Threading.Tasks;
 using System.Reflection;
 using GooglePlayGames;
-using GooglePlayGames.BasicApi;
-using GooglePlayGames.BasicApi.SavedGame;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using System.Text;
@@ -38,6 +36,9 @@ public class ParseLoginScript : MonoBehaviour
     public string currentRestApiKey;
 
     public string currentUserName;
+
+    // Where anonymous accounts are created; the scene points it at its server.
+    public string usersUrl = "https://api.parse.com/1/users";
 
     // This is our reference to the instantiated component.
     private ParseInitializeBehaviour parseInitializeBehaviour;
@@ -114,6 +115,7 @@ public class ParseLoginScript : MonoBehaviour
 
     void LoginSocial()
     {
+        PlayGamesPlatform.Instance.localUser.Authenticate(ProcessAuthentication);
     }
 
     /// <summary>
@@ -189,7 +191,7 @@ public class ParseLoginScript : MonoBehaviour
         // ASCII suffices because the JSON holds only fixed keys and the GUID, whose 36 characters
         // are hex digits and dashes.
         byte[] pData = Encoding.ASCII.GetBytes(jsonData.ToCharArray());
-        WWW request = new WWW("https://api.parse.com/1/users", pData, headers);
+        WWW request = new WWW(usersUrl, pData, headers);
 
         // Stays null unless the request succeeds and the new user's token is read back.
         sessionToken = null;        

@@ -47,6 +47,10 @@ public class PeopleMovingScript : MonoBehaviour
 		Bottom = 2,
 		Left = 4,
 		Right = 8,
+		Up = Top,
+		Down = Bottom,
+		Straight = Left | Right,
+		AllDiagonals = Top | Bottom | Left | Right,
 	}
 
 	//---- private cache

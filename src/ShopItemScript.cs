@@ -1,10 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AssemblyCSharp;
-using AssemblyCSharp.Ads;
-using AssemblyCSharp.Ads.vtwo;
-using AssemblyCSharp.Ads.vtwo.appodeal;
-using AssemblyCSharp.Ads.vtwo.unity;
 using Parse;
 using UnityEngine;
 using UnityEngine.UI;

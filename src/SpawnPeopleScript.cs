@@ -9,7 +9,6 @@ using System;
 using DG.Tweening;
 using UnityEngine.UI;
 using GooglePlayGames;
-using GooglePlayGames.BasicApi;
 
 //This spawn the people, configures the slow motion/acceleration, configures the exit planets, handles the advertizing and the community updates
 //So it's one of the critical scripts !
