@@ -104,6 +104,8 @@ public static class Scene
 		EngineHost.Reset(dataPath);
 		ParseUser.Forget();
 		Everyplay.Reset();
+		Mixpanel.SuperProperties.Clear();
+		ServiceLog.lines.Clear();
 		buttons.Clear(); screens.Clear(); texts.Clear(); scores.Clear();
 		ParseClient.server = serverUrl;
 

@@ -15,6 +15,7 @@ public class OrbitScript : MonoBehaviour {
 
 	void Start () {
 		transformCached = GetComponent<Transform>();
+		Initialize();
 	}
 	
 	void Update () {
