@@ -26,7 +26,7 @@ public static class Host
 
 	public static void Wait(float seconds) { Frames((int)Math.Round(seconds * 60)); }
 
-	static void Touches(params Touch[] touches)
+	public static void Touches(params Touch[] touches)
 	{
 		Input.touches = touches;
 		if (touches.Length > 0) Input.mousePosition = touches[0].position;

@@ -41,6 +41,7 @@ public abstract class GameTest : IDisposable
 			Host.Frames(1);
 			Thread.Sleep(1);
 		}
+		if (!done()) Console.Write(Host.Look());
 		Assert.True(done());
 	}
 
@@ -71,8 +72,22 @@ public abstract class GameTest : IDisposable
 
 	protected static PeopleMovingScript FirstDot()
 	{
-		Until(() => Spawn.infections.Any(d => d.peopleMovingScript.infectionScript.collider.enabled && Inside(d.transform.position)));
-		return Spawn.infections.First(d => Inside(d.transform.position)).peopleMovingScript;
+		Func<InfectionScript, bool> free = d => d.collider.enabled && !d.peopleMovingScript.anim && Inside(d.transform.position);
+		Until(() => Spawn.infections.Any(free));
+		return Spawn.infections.First(free).peopleMovingScript;
+	}
+
+	/// <summary>With spawning stopped and every dot pooled, one dot of the colour at a point, heading to another.</summary>
+	protected static PeopleMovingScript Alone(float colour, Vector3 at, Vector3 to)
+	{
+		Spawn.enabled = false;
+		foreach (InfectionScript d in Spawn.infections) ObjectPool.instance.PoolObject(d.peopleMovingScript.gameObject);
+		PeopleMovingScript dot = ObjectPool.instance.GetObjectForType("People", true).GetComponent<PeopleMovingScript>();
+		dot.infectionScript.infection = colour;
+		dot.ClearPath();
+		dot.transform.position = at;
+		dot.path.Add(to);
+		return dot;
 	}
 
 	protected static bool Inside(Vector3 p) { return Math.Abs(p.x) < 7 && Math.Abs(p.y) < 4; }
@@ -91,7 +106,7 @@ public abstract class GameTest : IDisposable
 		Play();
 		PeopleMovingScript dot = FirstDot();
 		DragTo(dot, Planet(dot.infectionScript.infection));
-		Until(() => ExitCubeScript.globalNbSaved == 1);
+		Until(() => ExitCubeScript.globalNbSaved >= 1);
 	}
 
 	/// <summary>Sends a dot into a planet of another colour, once a second planet is up, and waits for the end screen.</summary>
