@@ -643,9 +643,8 @@ public class SpawnPeopleScript : MonoBehaviour {
 				}
 				
 				for (int i = 0; i < modeChance.Length; i++) {
-					if (i != (int)selectedMode) {
-						// Dividing by totalChance fails if every other mode has zero weight; then
-						// the added share is NaN.
+					// With every other mode at zero weight there is nobody to share with.
+					if (i != (int)selectedMode && totalChance > 0f) {
 						modeChance [i] += chanceToLose * modeChance [i] / totalChance;
 					}
 				}
