@@ -225,3 +225,70 @@ public class RoundTests : GameTest
 		Until(() => Spawn.infections.Count > 0 && Scene.planets.Any(p => p.gameObject.activeSelf && !p.dead));
 	}
 }
+
+public class DecorationTests : GameTest
+{
+	[Fact]
+	public void J24_NumbersArePooledDigitSpritesAndTheEndScoreShowsTheBest()
+	{
+		Start(() => PlayerPrefs.SetInt("highscore", 42));
+		Host.Frames(1);
+		ScoreScript end = Pause.scoreLong.GetComponent<ScoreScript>();
+		end.SetScore(7);
+		Assert.Equal("7-42", Host.Digits(end));
+		Transform seven = end.transform.GetChild(0), four = end.transform.GetChild(2);
+		Assert.Equal(1f, seven.localScale.x);
+		Assert.Equal(0.6f, four.localScale.x, 3);
+		Assert.True(seven.localPosition.x < 0 && end.transform.GetChild(3).localPosition.x > 0);
+		end.Repool();
+		Assert.Equal(0, end.transform.childCount);
+		Assert.Same(four.gameObject, ObjectPool.instance.GetObjectForType("4", true));
+	}
+
+	[Fact]
+	public void J27_StarPulsesOrbitSpinsWithItsChildUprightAndTheTriangleIsBuilt()
+	{
+		Start();
+		System.Func<string, Transform> find = name => EngineHost.roots.First(g => g.name == name).transform;
+		Transform star = find("star"), pivot = find("orbitPivot"), child = pivot.GetChild(0);
+		Quaternion spin = pivot.rotation;
+		Vector3 childAt = child.position;
+		Host.Wait(7.6f);
+		Assert.InRange(star.localScale.x, 0.21f, 0.22f);
+		Host.Wait(3);
+		Assert.InRange(star.localScale.x, 0.29f, 0.3f);
+		Assert.NotEqual(spin, pivot.rotation);
+		Assert.Equal(0, (child.position - childAt).magnitude, 3);
+		Assert.Equal(0, (child.rotation * Vector3.forward - Vector3.up).magnitude, 3);
+		Mesh mesh = find("triangle").GetComponent<MeshFilter>().mesh;
+		Assert.Equal(new[] { new Vector3(0, -0.25f, 0), new Vector3(0, 0.25f, 0), new Vector3(1, 0, 0) }, mesh.vertices);
+		Assert.Equal(new[] { 0, 1, 2 }, mesh.triangles);
+		Assert.NotNull(find("triangle").GetComponent<MeshCollider>());
+		Assert.Equal("triangle", find("triangle").GetComponent<MeshRenderer>().material.name);
+	}
+}
+
+public class ModeTests : GameTest
+{
+	[Fact]
+	public void TheModePickedByChanceLosesPartOfItsChanceToTheOthersInProportion()
+	{
+		Start(() => FastPlanets(0));
+		Play();
+		foreach (ExitCubeScript p in Scene.planets) p.GetComponent<Collider>().enabled = false;
+		Until(() => Spawn.step == 6, 20);
+		float[][] chances = { new float[] { 10, 30, 20, 20, 20 }, new float[] { 0, 0, 0, 50, 0 } };
+		foreach (float[] before in chances) {
+			Spawn.modeChance = (float[])before.Clone();
+			Spawn.modeDuration = new float[] { 0.1f, 0.1f, 0.1f, 0.1f, 0.1f };
+			Spawn.modeReducingPercentage = new float[] { 0.5f, 0.5f, 0.5f, 0.5f, 0.5f };
+			Until(() => Spawn.modeChance[(int)Spawn.mode] != before[(int)Spawn.mode], 1);
+			int picked = (int)Spawn.mode;
+			float lost = before[picked] / 2, others = before.Sum() - before[picked];
+			Assert.Equal(before[picked] - lost, Spawn.modeChance[picked], 3);
+			for (int i = 0; i < 5; i++)
+				if (i != picked) Assert.Equal(before[i] + (others > 0 ? lost * before[i] / others : 0), Spawn.modeChance[i], 3);
+		}
+		Assert.Equal(SpawnPeopleScript.Mode.WorstStraightBicolor, Spawn.mode);
+	}
+}
