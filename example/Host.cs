@@ -89,7 +89,7 @@ public static class Host
 		var s = new StringBuilder();
 		foreach (CanvasGroup g in Scene.screens.Where(g => g.gameObject.activeInHierarchy && g.alpha > 0))
 			s.AppendLine("screen " + g.name + (g.interactable ? " (takes input)" : ""));
-		foreach (Text t in Scene.texts.Where(t => t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text)))
+		foreach (Text t in Scene.texts.Where(t => t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text) && t.transform.position.x >= 0 && t.transform.position.x <= UnityEngine.Screen.width))
 			s.AppendLine("text " + t.name + ": " + t.text);
 		foreach (ScoreScript score in Scene.scores.Where(c => c.gameObject.activeInHierarchy && Digits(c) != ""))
 			s.AppendLine("digits " + score.name + ": " + Digits(score));

@@ -159,7 +159,7 @@ public static class Scene
 		var tutorial = managers.AddComponent<TutorialScript>();
 		tutorial.heroImage = Add<Image>("tutorialHero", game.transform);
 		tutorial.happySprite = Art("tutorialHappy"); tutorial.sadSprite = Art("tutorialSad");
-		var bonusBackground = (RectTransform)Obj("freeBonusBackground", game.transform, 640, 360).transform;
+		var bonusBackground = (RectTransform)Obj("freeBonusBackground", game.transform, 400, 360).transform;
 		var bonusTexts = (RectTransform)Txt("freeBonusText", bonusBackground, "Free power!").transform;
 
 		// The planets: green 0, yellow 1, red 2, blue 3.
