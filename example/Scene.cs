@@ -37,8 +37,13 @@ public static class Scene
 
 	static Button Btn(string name, Transform parent, UnityAction action, float x = 640, float y = 360)
 	{
-		var b = Add<Button>(name, parent, x, y);
-		b.onClick.AddListener(action);
+		return OnClick(Obj(name, parent, x, y), action);
+	}
+
+	static Button OnClick(GameObject go, params UnityAction[] actions)
+	{
+		var b = go.AddComponent<Button>();
+		foreach (UnityAction a in actions) b.onClick.AddListener(a);
 		buttons.Add(b);
 		return b;
 	}
@@ -235,9 +240,7 @@ public static class Scene
 			picker.image = picker.gameObject.AddComponent<Image>();
 			picker.difficultyIndex = i + 1;
 			picker.pickedColor = Color.grey;
-			var b = picker.gameObject.AddComponent<Button>();
-			b.onClick.AddListener(picker.Pick);
-			buttons.Add(b);
+			OnClick(picker.gameObject, picker.Pick);
 		}
 		ui.communityButton = Obj("community", home.transform);
 
@@ -293,11 +296,7 @@ public static class Scene
 			Item("coins", "Coins", "Dollar", 1, "coins", "Pièces", "Coins", "coins_pack"),
 		};
 		shop.entries = shop.shopItems.Select(item => Entry(item.itemName, shopScreen.transform, null)).ToArray();
-		foreach (ShopItemScript e in shop.entries) {
-			var b = e.gameObject.AddComponent<Button>();
-			b.onClick.AddListener(e.Buy);
-			buttons.Add(b);
-		}
+		foreach (ShopItemScript e in shop.entries) OnClick(e.gameObject, e.Buy);
 		shop.coinsScore = Score("coins", shopScreen.transform);
 		shop.cometsScore = Score("comets", shopScreen.transform);
 		string[] tabNames = { "Bonus", "Comets", "Coins" };
@@ -306,9 +305,7 @@ public static class Scene
 			tab.tabName = n;
 			tab.image = tab.gameObject.AddComponent<Image>();
 			tab.activeSprite = Art("tabActive"); tab.inactiveSprite = Art("tabInactive");
-			var b = tab.gameObject.AddComponent<Button>();
-			b.onClick.AddListener(() => shop.TabClicked(tab));
-			buttons.Add(b);
+			OnClick(tab.gameObject, () => shop.TabClicked(tab));
 			return tab;
 		}).ToArray();
 		shop.tabBonus = shop.tabs[0]; shop.tabComets = shop.tabs[1]; shop.tabCoins = shop.tabs[2];
@@ -321,10 +318,7 @@ public static class Scene
 			var check = entry.gameObject.AddComponent<PreGameShopItemScript>();
 			check.shopItemName = shop.shopItems[i].itemName;
 			check.shopItemScript = entry;
-			var b = entry.gameObject.AddComponent<Button>();
-			b.onClick.AddListener(check.CheckEnoughComets);
-			b.onClick.AddListener(entry.Buy);
-			buttons.Add(b);
+			OnClick(entry.gameObject, check.CheckEnoughComets, entry.Buy);
 			bonusEntries[i] = entry;
 		}
 		preGameShop.itemEarth = bonusEntries[0]; preGameShop.itemPluto = bonusEntries[1];

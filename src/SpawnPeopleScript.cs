@@ -697,12 +697,12 @@ public class SpawnPeopleScript : MonoBehaviour {
 			int localHighscore = 0;
 
 			// The online best is kept separately from the local one and only raised, never
-			// lowered.
-			if (ParseUser.CurrentUser.ContainsKey ("highscore")) {
+			// lowered; with nobody signed in (no server) there is none, as in Stats.Log.
+			if (ParseUser.CurrentUser != null && ParseUser.CurrentUser.ContainsKey ("highscore")) {
 				localHighscore = Convert.ToInt32 (ParseUser.CurrentUser ["highscore"]);
 			}
 
-			if (ExitCubeScript.globalNbSaved > localHighscore) {
+			if (ParseUser.CurrentUser != null && ExitCubeScript.globalNbSaved > localHighscore) {
 				ParseUser.CurrentUser ["highscore"] = ExitCubeScript.globalNbSaved;
 				ParseUser.CurrentUser.SaveAsync();
 			}

@@ -112,7 +112,6 @@ public abstract class GameTest : IDisposable
 	/// <summary>Sends a dot into a planet of another colour, once a second planet is up, and waits for the end screen.</summary>
 	protected static void LoseRound()
 	{
-		Until(() => Parse.ParseUser.CurrentUser != null);
 		Until(() => Scene.planets.Count(p => p.gameObject.activeSelf) >= 2, 30);
 		PeopleMovingScript dot = FirstDot();
 		DragTo(dot, Scene.planets.First(p => p.gameObject.activeSelf && p.goodInfectionValue != dot.infectionScript.infection));

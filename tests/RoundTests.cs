@@ -138,6 +138,7 @@ public class RoundTests : GameTest
 	public void J7_AWrongDotEndsTheRoundWithScoreBestAndHighscoreKept()
 	{
 		SaveOne();
+		Until(() => ParseLoginScript.instance.currentUserName != null);
 		Spawn.secondPlanetDuration = 0;
 		LoseRound();
 		Assert.Contains(Scene.planets, p => p.dead);

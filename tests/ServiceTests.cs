@@ -112,11 +112,13 @@ public class ServiceTests : GameTest
 	}
 
 	[Fact]
-	public void J20_WithNoServerTheAccountIsNotCreatedAndHomeStillComes()
+	public void J20_WithNoServerTheAccountIsNotCreatedAndTheGameStillPlays()
 	{
 		Scene.Build(data, "http://127.0.0.1:1/1/");
+		FastPlanets(0);
 		Host.Frames(1);
-		Until(() => TakesInput(Pause.startCanvasGroup) && EngineHost.frameCount > 40);
+		Play();
+		LoseRound();
 		Assert.Null(ParseUser.CurrentUser);
 		Assert.Null(ParseLoginScript.instance.currentUserName);
 	}
