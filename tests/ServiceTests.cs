@@ -60,7 +60,7 @@ public class ServiceTests : GameTest
 	[Fact]
 	public void DifficultyCacheFollowsTheVersionAndSurvivesOfflineAndMalformedDownloads()
 	{
-		string remote = Path.Combine(Path.GetTempPath(), "remote-difficulty.json");
+		string remote = Path.Combine(Directory.CreateDirectory(Path.Combine(data, "remote")).FullName, "difficulty.json");
 		string json = File.ReadAllText(Path.Combine(Scene.dataFolder, "difficulty.json"));
 		System.Func<int, float, string> version = (v, danger) => json.Replace("\"version\": 1", "\"version\": " + v).Replace("\"distanceDanger\": 2", "\"distanceDanger\": " + danger);
 		// cached version, cached danger (0: no cache), download (null: offline), danger applied, cached danger after
