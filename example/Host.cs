@@ -33,7 +33,7 @@ public static class Host
 		Frames(1);
 	}
 
-	static Touch Finger(float x, float y, TouchPhase phase, int id = 0) { return new Touch { fingerId = id, position = new Vector2(x, y), phase = phase }; }
+	static Touch Finger(float x, float y, TouchPhase phase) { return new Touch { position = new Vector2(x, y), phase = phase }; }
 
 	public static void Tap(float x, float y)
 	{
@@ -43,11 +43,10 @@ public static class Host
 	}
 
 	/// <summary>One finger from the first point to the second over half a second, then lifted.</summary>
-	public static void Drag(float x1, float y1, float x2, float y2, bool secondFinger = false)
+	public static void Drag(float x1, float y1, float x2, float y2)
 	{
 		Touches(Finger(x1, y1, TouchPhase.Began));
 		for (int i = 1; i <= 30; i++) Touches(Finger(x1 + (x2 - x1) * i / 30, y1 + (y2 - y1) * i / 30, TouchPhase.Moved));
-		if (secondFinger) Touches(Finger(x2, y2, TouchPhase.Stationary), Finger(0, 0, TouchPhase.Began, 1));
 		Touches(Finger(x2, y2, TouchPhase.Ended));
 		Touches();
 	}
