@@ -302,13 +302,13 @@ public class PeopleMovingScript : MonoBehaviour
 		if (path.Count == 0)
 			return;
 
-		// The array has path.Count slots: the current position goes last, and path[0] to
-		// path[Count-2] fill the rest in reverse, so the final waypoint is left out of the line.
-		Vector3[] newPath = new Vector3[path.Count + 1 - 1];
+		// The array has path.Count + 1 slots: the current position goes last, and the waypoints
+		// fill the rest in reverse, so the line runs from the final waypoint to the person.
+		Vector3[] newPath = new Vector3[path.Count + 1];
 		newPath[newPath.Length - 1] = transformCached.position;
 		// z = 50 matches the depth used when converting touches to world space.
 		newPath[newPath.Length - 1].z = 50f;
-		for (int i = 0; i < path.Count - 1; i++)
+		for (int i = 0; i < path.Count; i++)
 		{
 			newPath[newPath.Length - 2 - i] = path[i];
 			newPath[newPath.Length - 2 - i].z = 50f;
@@ -414,14 +414,15 @@ public class PeopleMovingScript : MonoBehaviour
 				{
 					continue;
 				}
-				// A touch inside 0.6 of the exit's scale ends drawing and snaps the last waypoint
-				// to the exit's centre.
+				// A touch inside 0.6 of the exit's scale ends drawing and makes the exit's centre
+				// the last waypoint, in place of the touch point.
 				float exitTriggerSqrSize = exitCubeScripts[i].transformCached.localScale.x * 0.6f;
 				exitTriggerSqrSize *= exitTriggerSqrSize;
 				if ((exitCubeScripts[i].transformCached.position - worldPosition).sqrMagnitude < exitTriggerSqrSize)
 				{
 					StopDrawing();
 					path.Add(exitCubeScripts[i].transformCached.position);
+					newSqrDistance = 0f;
 				}
 			}
 
@@ -429,7 +430,7 @@ public class PeopleMovingScript : MonoBehaviour
 			if (stopDrawingPath)
 			{
 				// Cleared here, after the exit check, so the same frame still adds the current
-				// touch point below.
+				// touch point below, unless an exit ended the path.
 				drawingPath = stopDrawingPath = false;
 			}
 			// If big enough, we create a new target, adding it to the target queue

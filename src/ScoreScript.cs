@@ -122,7 +122,7 @@ public class ScoreScript : MonoBehaviour
 				-width / 2 + (transformScoreNumber.localScale.x * transformScoreNumber.GetComponent<RectTransform>().sizeDelta.x) / 2
 				+ actualWidth, bestScorePositionDelta, transformCached.position.z);
 
-			if(j < bestScoreIndex - 1)
+			if(bestScoreIndex < 0 || j < bestScoreIndex - 1)
 				actualWidth += spacing + transformScoreNumber.localScale.x * transformScoreNumber.GetComponent<RectTransform> ().sizeDelta.x;
 			else
 				actualWidth += fullWidthSpacing + transformScoreNumber.localScale.x * transformScoreNumber.GetComponent<RectTransform> ().sizeDelta.x;

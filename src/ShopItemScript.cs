@@ -87,7 +87,7 @@ public class ShopItemScript : MonoBehaviour
         }
         else if (cost >= 10000 && cost < 1000000)
         {
-            float t = cost / 1000;
+            float t = cost / 1000f;
             itemCost.text = t.ToString() + "k";
         }
         else if (cost >= 1000000)

@@ -924,10 +924,9 @@ public class SpawnPeopleScript : MonoBehaviour {
 		float decreasing = Mathf.Pow (1f-decreaseDurationBeforeSpawn,(float) diedPeople);
 		
 		float durationMinBeforeSpawnDecreased = durationMinBeforeSpawn * decreasing;
-		// The maximum is clamped to never exceed the decreased minimum, so in Randomized and
-		// WorstRandomized the interpolated gap can only stay at or fall below the minimum as more
-		// dots are on screen.
-		float durationMaxBeforeSpawnDecreased = Mathf.Min(durationMaxBeforeSpawn * decreasing, durationMinBeforeSpawnDecreased);
+		// In Randomized and WorstRandomized the gap moves from the minimum toward the maximum as
+		// more dots are on screen.
+		float durationMaxBeforeSpawnDecreased = durationMaxBeforeSpawn * decreasing;
 		
 		switch (mode) {
 		case Mode.Randomized:
@@ -999,10 +998,10 @@ public class SpawnPeopleScript : MonoBehaviour {
 		case Mode.StraightLine:
 			people.SetFixedPosition (spawnPosition);
 			
-			infectionScript.infection = infectionStraightA;
+			infectionScript.infection = second ? infectionStraightB : infectionStraightA;
 			
-			// The flag is toggled here too, so switching from StraightLine into a bicolor mode can
-			// start with the second half of a pair.
+			// The flag alternates the two colours; it carries over, so switching from StraightLine
+			// into a bicolor mode can start with the second half of a pair.
 			second = !second;
 			durationBeforeSpawn = durationBeforeSpawnStraight;
 			

@@ -27,7 +27,7 @@ public class TriangleScript : MonoBehaviour {
 		mesh.uv = new Vector2[]{
 			
 			new Vector2(0.0f, -0.25f),
-			new Vector2(0.0f, -0.25f),
+			new Vector2(0.0f, 0.25f),
 			new Vector2(1.0f, 0.0f)
 		};
 		

@@ -43,6 +43,18 @@ public class RoundTests : GameTest
 	}
 
 	[Fact]
+	public void J3_TheSpawnGapGrowsFromTheMinimumTowardTheMaximumWithTheDotsOnScreen()
+	{
+		Start();
+		Play();
+		Until(() => Spawn.infections.Count == 1);
+		double first = Time.time;
+		Until(() => Spawn.infections.Count == 2);
+		// One dot of the 26 on screen: (1.5 + (3 - 1.5) / 26) seconds, stretched 2.1 times at time scale 1.
+		Assert.InRange(Time.time - first, 3.22, 3.32);
+	}
+
+	[Fact]
 	public void J4_DotsWanderAndBounceOffTheWalls()
 	{
 		Start();
@@ -91,6 +103,9 @@ public class RoundTests : GameTest
 		Host.Touches(new Touch { position = to, phase = TouchPhase.Moved });
 		Assert.False(dot.drawingPath);
 		Assert.Contains(planet.transformCached.position, dot.path);
+		var line = (Vectrosity.VectorLine)typeof(PeopleMovingScript).GetField("pathDrawn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dot);
+		Assert.Equal(dot.path.Count + 1, line.points3.Count);
+		Assert.Equal((Vector2)dot.path.Last(), (Vector2)line.points3[0]);
 	}
 
 	[Fact]
@@ -241,6 +256,9 @@ public class DecorationTests : GameTest
 		Assert.Equal(1f, seven.localScale.x);
 		Assert.Equal(0.6f, four.localScale.x, 3);
 		Assert.True(seven.localPosition.x < 0 && end.transform.GetChild(3).localPosition.x > 0);
+		ScoreScript game = Pause.scoreDefault.GetComponent<ScoreScript>();
+		game.SetScore(12);
+		Assert.Equal(-game.transform.GetChild(0).localPosition.x, game.transform.GetChild(1).localPosition.x, 3);
 		end.Repool();
 		Assert.Equal(0, end.transform.childCount);
 		Assert.Same(four.gameObject, ObjectPool.instance.GetObjectForType("4", true));
@@ -291,5 +309,10 @@ public class ModeTests : GameTest
 				if (i != picked) Assert.Equal(before[i] + (others > 0 ? lost * before[i] / others : 0), Spawn.modeChance[i], 3);
 		}
 		Assert.Equal(SpawnPeopleScript.Mode.WorstStraightBicolor, Spawn.mode);
+		Spawn.modeChance = new float[] { 0, 0, 0, 0, 50 };
+		Until(() => Spawn.mode == SpawnPeopleScript.Mode.StraightLine, 1);
+		Spawn.modeDuration[4] = 100;
+		int straight = Spawn.infections.Count;
+		Until(() => Spawn.infections.Skip(straight).Select(d => d.infection).Distinct().Count() == 2, 5);
 	}
 }
