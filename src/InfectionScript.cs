@@ -36,23 +36,23 @@ public class InfectionScript : MonoBehaviour {
 
 	void OnTriggerEnter(Collider other)
 	{
-		var infection = other.gameObject.GetComponent<InfectionScript>();
+		var otherInfection = other.gameObject.GetComponent<InfectionScript>();
 		// Same-colour dots pass through each other; only different colours bounce apart.
-		if (infection == null || infection.infection == this.infection) {
+		if (otherInfection == null || otherInfection.infection == this.infection) {
 			return;
 		}
 
-		var otherDecrease = infection.peopleMovingScript;
-		otherDecrease.ClearPath();
-		otherDecrease.CreateRandomDirection(PeopleMovingScript.DirectionsAllowed.Straight | PeopleMovingScript.DirectionsAllowed.Up | PeopleMovingScript.DirectionsAllowed.Down);
+		var otherPeopleMovingScript = otherInfection.peopleMovingScript;
+		otherPeopleMovingScript.ClearPath();
+		otherPeopleMovingScript.CreateRandomDirection(PeopleMovingScript.DirectionsAllowed.Straight | PeopleMovingScript.DirectionsAllowed.Up | PeopleMovingScript.DirectionsAllowed.Down);
 		// If the dot was being drawn, drawing is cancelled so the path does not continue after the
 		// bounce.
-		if (otherDecrease == PathDrawingScript.instance.peopleMovingScript) {
+		if (otherPeopleMovingScript == PathDrawingScript.instance.peopleMovingScript) {
 			PathDrawingScript.instance.peopleMovingScript = null;
-			otherDecrease.StopDrawing();
+			otherPeopleMovingScript.StopDrawing();
 		}
 		// Resets so the next drawn path starts fresh for this dot.
-		otherDecrease.firstWaypoint = true;
+		otherPeopleMovingScript.firstWaypoint = true;
 
 
 		peopleMovingScript.ClearPath();
