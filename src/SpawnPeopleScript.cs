@@ -218,9 +218,9 @@ public class SpawnPeopleScript : MonoBehaviour {
 			return;
 		}
 		
-		string stringDifficulty = File.ReadAllText (Application.persistentDataPath + "/advertize.json");
+		string stringAdvertize = File.ReadAllText (Application.persistentDataPath + "/advertize.json");
 		
-		Dictionary<string, object> dico = (Dictionary<string, object>) Json.Deserialize (stringDifficulty);
+		Dictionary<string, object> dico = (Dictionary<string, object>) Json.Deserialize (stringAdvertize);
 		
 		if (dico == null) {
 			return;
@@ -673,7 +673,7 @@ public class SpawnPeopleScript : MonoBehaviour {
 	/// </summary>
 	public IEnumerator End(){
 		if (!ended) {	
-			bool tempPaused = paused;
+			bool wasPaused = paused;
 			
 			ended = true;
 			paused = true;
@@ -681,7 +681,7 @@ public class SpawnPeopleScript : MonoBehaviour {
 			// Reset speed so the delays below run in normal seconds.
 			Time.timeScale = 1;
 			
-			if (!tempPaused) {
+			if (!wasPaused) {
 				Handheld.Vibrate ();
 			}
 			
@@ -694,15 +694,15 @@ public class SpawnPeopleScript : MonoBehaviour {
 				PlayerPrefs.Save ();
 			}
 
-			int localHighscore = 0;
+			int onlineHighscore = 0;
 
 			// The online best is kept separately from the local one and only raised, never
 			// lowered; with nobody signed in (no server) there is none, as in Stats.Log.
 			if (ParseUser.CurrentUser != null && ParseUser.CurrentUser.ContainsKey ("highscore")) {
-				localHighscore = Convert.ToInt32 (ParseUser.CurrentUser ["highscore"]);
+				onlineHighscore = Convert.ToInt32 (ParseUser.CurrentUser ["highscore"]);
 			}
 
-			if (ParseUser.CurrentUser != null && ExitCubeScript.globalNbSaved > localHighscore) {
+			if (ParseUser.CurrentUser != null && ExitCubeScript.globalNbSaved > onlineHighscore) {
 				ParseUser.CurrentUser ["highscore"] = ExitCubeScript.globalNbSaved;
 				ParseUser.CurrentUser.SaveAsync();
 			}
@@ -753,7 +753,7 @@ public class SpawnPeopleScript : MonoBehaviour {
 
 			PauseScript.instance.ended = true;
 			
-			if (!tempPaused) {
+			if (!wasPaused) {
 				if (exitBlue.gameObject.activeSelf) {
 					exitBlue.dead = true;
 				}
@@ -871,7 +871,7 @@ public class SpawnPeopleScript : MonoBehaviour {
 				Everyplay.StopRecording ();
 			}
 			
-			if (!tempPaused) {
+			if (!wasPaused) {
 				yield return new WaitForSeconds (0.5f);
 			}
 			
@@ -881,7 +881,7 @@ public class SpawnPeopleScript : MonoBehaviour {
 				ObjectPool.instance.PoolObject (moving.gameObject);
 			}
 			
-			if (!tempPaused) {
+			if (!wasPaused) {
 				yield return null;
 			}
 		}
@@ -900,8 +900,8 @@ public class SpawnPeopleScript : MonoBehaviour {
 	public void Died(GameObject deadPeople){
 		peopleInOrbit.Add (deadPeople);
 
-		InfectionScript infectionCasted = deadPeople.GetComponent<InfectionScript> ();
-		infections.Remove (infectionCasted);
+		InfectionScript deadInfection = deadPeople.GetComponent<InfectionScript> ();
+		infections.Remove (deadInfection);
 
 		diedPeople++;
 	}
@@ -921,7 +921,7 @@ public class SpawnPeopleScript : MonoBehaviour {
 		
 		// Spawn gaps shrink geometrically with each death: with decreaseDurationBeforeSpawn 0.05
 		// and 10 deaths the factor is 0.95^10, about 0.60, so a 1.5s minimum becomes about 0.9s.
-		float decreasing = Mathf.Pow (1f-decreaseDurationBeforeSpawn,(float) diedPeople);
+		float decreasing = Mathf.Pow (1f-decreaseDurationBeforeSpawn, diedPeople);
 		
 		float durationMinBeforeSpawnDecreased = durationMinBeforeSpawn * decreasing;
 		// In Randomized and WorstRandomized the gap moves from the minimum toward the maximum as
@@ -944,13 +944,13 @@ public class SpawnPeopleScript : MonoBehaviour {
 
 			break;
 		case Mode.WorstRandomized:
-			int value = people.SetRandomPosition ();
+			int side = people.SetRandomPosition ();
 			people.CreateRandomDirection (PeopleMovingScript.DirectionsAllowed.Straight | PeopleMovingScript.DirectionsAllowed.AllDiagonals);
 			
 			int random;
 			
 			//position endings
-			if (value == 0 || value == 2 || value == 4) {
+			if (side == 0 || side == 2 || side == 4) {
 				//infection one or two
 				random = UnityEngine.Random.Range (0, 2);
 				
@@ -961,7 +961,7 @@ public class SpawnPeopleScript : MonoBehaviour {
 				}
 			}
 			//similarly
-			else if (value == 1 || value == 3 || value == 5) {
+			else if (side == 1 || side == 3 || side == 5) {
 				//infection zero or three
 				random = UnityEngine.Random.Range (0, 2);
 				
@@ -971,7 +971,7 @@ public class SpawnPeopleScript : MonoBehaviour {
 					infectionScript.infection = 3;
 				}
 			}
-			else if (value == 6) {
+			else if (side == 6) {
 				//infection one or three, like above
 				random = UnityEngine.Random.Range (0, 2);
 				
@@ -1065,29 +1065,29 @@ public class SpawnPeopleScript : MonoBehaviour {
 			return null;
 		}
 
-		GameObject temp = ObjectPool.instance.GetObjectForType ("People", true);
+		GameObject people = ObjectPool.instance.GetObjectForType ("People", true);
 		
 		// When the pool is empty, free one dot from orbit and retry once; if the oldest orbiting
 		// dot is still animating nothing is freed and no dot spawns.
-		if (temp == null) {
+		if (people == null) {
 			KillPeopleInOrbit();
 			
-			temp = ObjectPool.instance.GetObjectForType ("People", true);
+			people = ObjectPool.instance.GetObjectForType ("People", true);
 			
-			if (temp == null) {
+			if (people == null) {
 				return null;
 			}
 		}
 		
-		PeopleMovingScript tempMoving = temp.GetComponent<PeopleMovingScript> ();
-		tempMoving.Initialize ();
+		PeopleMovingScript moving = people.GetComponent<PeopleMovingScript> ();
+		moving.Initialize ();
 		
-		tempMoving.exitCubeScripts [0] = exitRed;
-		tempMoving.exitCubeScripts [1] = exitYellow;
-		tempMoving.exitCubeScripts [2] = exitBlue;
-		tempMoving.exitCubeScripts [3] = exitGreen;
+		moving.exitCubeScripts [0] = exitRed;
+		moving.exitCubeScripts [1] = exitYellow;
+		moving.exitCubeScripts [2] = exitBlue;
+		moving.exitCubeScripts [3] = exitGreen;
 
-		InfectionScript infectionScript = tempMoving.infectionScript;
+		InfectionScript infectionScript = moving.infectionScript;
 
 		infectionScript.collider.enabled = true;
 		infectionScript.rigidbody.isKinematic = false;
@@ -1103,12 +1103,12 @@ public class SpawnPeopleScript : MonoBehaviour {
 		
 		// Pooled dots are reset to face the camera at 270 degrees on X, then given a random
 		// heading around Y.
-		temp.transform.rotation = Quaternion.Euler (new Vector3 (270f, 0f, 0f));
+		people.transform.rotation = Quaternion.Euler (new Vector3 (270f, 0f, 0f));
 		
-		temp.transform.Rotate (0f, (float)UnityEngine.Random.Range (0, 360), 0f);
+		people.transform.Rotate (0f, UnityEngine.Random.Range (0, 360), 0f);
 
 		spawnedPeople++;
 		
-		return tempMoving;
+		return moving;
 	}
 }
