@@ -142,10 +142,10 @@ public class ShopItemScript : MonoBehaviour
                     int cometMoon = 0;
                     int cometMars = 0;
 
-                    int cometGet = PlayerPrefs.GetInt("earth", 0);
-                    int cometPGet = PlayerPrefs.GetInt("pluton", 0);
-                    int cometMGet = PlayerPrefs.GetInt("moon", 0);
-                    int cometMaGet = PlayerPrefs.GetInt("mars", 0);
+                    int cometEarthGet = PlayerPrefs.GetInt("earth", 0);
+                    int cometPlutonGet = PlayerPrefs.GetInt("pluton", 0);
+                    int cometMoonGet = PlayerPrefs.GetInt("moon", 0);
+                    int cometMarsGet = PlayerPrefs.GetInt("mars", 0);
 
                     List<String> availableCommets = new List<string>();
                     availableCommets.Add("earth");
@@ -176,65 +176,65 @@ public class ShopItemScript : MonoBehaviour
                             // gives earth 3 (copyCost 9), pluto 3 (copyCost 8), moon 2, mars 2,
                             // for 10 in total.
                             int toDistribute = copyCost / remainingType;
-                            if (toDistribute != ((float)copyCost / (float)remainingType))
+                            if (toDistribute != ((float)copyCost / remainingType))
                             {
                                 toDistribute += 1;
                                 copyCost -= 1;
                             }
 
-                            if (cometEarth + toDistribute >= cometGet)
+                            if (cometEarth + toDistribute >= cometEarthGet)
                             {
                                 availableCommets.Remove("earth");
                             }
-                            cometEarth = Mathf.Min(cometEarth + toDistribute, cometGet);
+                            cometEarth = Mathf.Min(cometEarth + toDistribute, cometEarthGet);
                         }
 
                         if (availableCommets.Contains("pluto"))
                         {
                             int toDistribute = copyCost / remainingType;
-                            if (toDistribute != ((float)copyCost / (float)remainingType))
+                            if (toDistribute != ((float)copyCost / remainingType))
                             {
                                 toDistribute += 1;
                                 copyCost -= 1;
                             }
 
-                            if (cometPluton + toDistribute >= cometPGet)
+                            if (cometPluton + toDistribute >= cometPlutonGet)
                             {
                                 availableCommets.Remove("pluto");
                             }
-                            cometPluton = Mathf.Min(cometPluton + toDistribute, cometPGet);
+                            cometPluton = Mathf.Min(cometPluton + toDistribute, cometPlutonGet);
                         }
 
                         if (availableCommets.Contains("moon"))
                         {
                             int toDistribute = copyCost / remainingType;
-                            if (toDistribute != ((float)copyCost / (float)remainingType))
+                            if (toDistribute != ((float)copyCost / remainingType))
                             {
                                 toDistribute += 1;
                                 copyCost -= 1;
                             }
 
-                            if (cometMoon + toDistribute >= cometMGet)
+                            if (cometMoon + toDistribute >= cometMoonGet)
                             {
                                 availableCommets.Remove("moon");
                             }
-                            cometMoon = Mathf.Min(cometMoon + toDistribute, cometMGet);
+                            cometMoon = Mathf.Min(cometMoon + toDistribute, cometMoonGet);
                         }
 
                         if (availableCommets.Contains("mars"))
                         {
                             int toDistribute = copyCost / remainingType;
-                            if (toDistribute != ((float)copyCost / (float)remainingType))
+                            if (toDistribute != ((float)copyCost / remainingType))
                             {
                                 toDistribute += 1;
                                 copyCost -= 1;
                             }
 
-                            if (cometMars + toDistribute >= cometMaGet)
+                            if (cometMars + toDistribute >= cometMarsGet)
                             {
                                 availableCommets.Remove("mars");
                             }
-                            cometMars = Mathf.Min(cometMars + toDistribute, cometMaGet);
+                            cometMars = Mathf.Min(cometMars + toDistribute, cometMarsGet);
                         }
 
                         // Sum taken so far; the next pass splits cost minus this.
@@ -248,10 +248,10 @@ public class ShopItemScript : MonoBehaviour
                         var c = new ParseObject("BugShopResolution");
                         c["player"] = ParseUser.CurrentUser.Username;
                         c["name"] = shopItem.playerPrefName;
-                        c["earth"] = cometGet;
-                        c["pluton"] = cometPGet;
-                        c["moon"] = cometMGet;
-                        c["mars"] = cometMaGet;
+                        c["earth"] = cometEarthGet;
+                        c["pluton"] = cometPlutonGet;
+                        c["moon"] = cometMoonGet;
+                        c["mars"] = cometMarsGet;
                         c.SaveAsync();
                     }
 
@@ -321,10 +321,10 @@ public class ShopItemScript : MonoBehaviour
                     int cometMoon = 0;
                     int cometMars = 0;
 
-                    int cometGet = PlayerPrefs.GetInt("earth", 0);
-                    int cometPGet = PlayerPrefs.GetInt("pluton", 0);
-                    int cometMGet = PlayerPrefs.GetInt("moon", 0);
-                    int cometMaGet = PlayerPrefs.GetInt("mars", 0);
+                    int cometEarthGet = PlayerPrefs.GetInt("earth", 0);
+                    int cometPlutonGet = PlayerPrefs.GetInt("pluton", 0);
+                    int cometMoonGet = PlayerPrefs.GetInt("moon", 0);
+                    int cometMarsGet = PlayerPrefs.GetInt("mars", 0);
 
                     List<String> availableCommets = new List<string>();
                     availableCommets.Add("earth");
@@ -347,65 +347,65 @@ public class ShopItemScript : MonoBehaviour
                         if (availableCommets.Contains("earth"))
                         {
                             int toDistribute = copyCost / remainingType;
-                            if (toDistribute != ((float)copyCost / (float) remainingType))
+                            if (toDistribute != ((float)copyCost / remainingType))
                             {
                                 toDistribute += 1;
                                 copyCost -= 1;
                             }
 
-                            if (cometEarth + toDistribute >= cometGet)
+                            if (cometEarth + toDistribute >= cometEarthGet)
                             {
                                 availableCommets.Remove("earth");
                             }
-                            cometEarth = Mathf.Min(cometEarth + toDistribute, cometGet);
+                            cometEarth = Mathf.Min(cometEarth + toDistribute, cometEarthGet);
                         }
 
                         if (availableCommets.Contains("pluto"))
                         {
                             int toDistribute = copyCost / remainingType;
-                            if (toDistribute != ((float)copyCost / (float)remainingType))
+                            if (toDistribute != ((float)copyCost / remainingType))
                             {
                                 toDistribute += 1;
                                 copyCost -= 1;
                             }
 
-                            if (cometPluton + toDistribute >= cometPGet)
+                            if (cometPluton + toDistribute >= cometPlutonGet)
                             {
                                 availableCommets.Remove("pluto");
                             }
-                            cometPluton = Mathf.Min(cometPluton + toDistribute, cometPGet);
+                            cometPluton = Mathf.Min(cometPluton + toDistribute, cometPlutonGet);
                         }
 
                         if (availableCommets.Contains("moon"))
                         {
                             int toDistribute = copyCost / remainingType;
-                            if (toDistribute != ((float)copyCost / (float)remainingType))
+                            if (toDistribute != ((float)copyCost / remainingType))
                             {
                                 toDistribute += 1;
                                 copyCost -= 1;
                             }
 
-                            if (cometMoon + toDistribute >= cometMGet)
+                            if (cometMoon + toDistribute >= cometMoonGet)
                             {
                                 availableCommets.Remove("moon");
                             }
-                            cometMoon = Mathf.Min(cometMoon + toDistribute, cometMGet);
+                            cometMoon = Mathf.Min(cometMoon + toDistribute, cometMoonGet);
                         }
 
                         if (availableCommets.Contains("mars"))
                         {
                             int toDistribute = copyCost / remainingType;
-                            if (toDistribute != ((float)copyCost / (float)remainingType))
+                            if (toDistribute != ((float)copyCost / remainingType))
                             {
                                 toDistribute += 1;
                                 copyCost -= 1;
                             }
 
-                            if (cometMars + toDistribute >= cometMaGet)
+                            if (cometMars + toDistribute >= cometMarsGet)
                             {
                                 availableCommets.Remove("mars");
                             }
-                            cometMars = Mathf.Min(cometMars + toDistribute, cometMaGet);
+                            cometMars = Mathf.Min(cometMars + toDistribute, cometMarsGet);
                         }
 
                         tempCost = cometEarth + cometPluton + cometMoon + cometMars;
@@ -416,10 +416,10 @@ public class ShopItemScript : MonoBehaviour
                         var c = new ParseObject("BugShopResolution");
                         c["player"] = ParseUser.CurrentUser.Username;
                         c["name"] = shopItem.playerPrefName;
-                        c["earth"] = cometGet;
-                        c["pluton"] = cometPGet;
-                        c["moon"] = cometMGet;
-                        c["mars"] = cometMaGet;
+                        c["earth"] = cometEarthGet;
+                        c["pluton"] = cometPlutonGet;
+                        c["moon"] = cometMoonGet;
+                        c["mars"] = cometMarsGet;
                         c.SaveAsync();
                     }
                     
@@ -438,10 +438,10 @@ public class ShopItemScript : MonoBehaviour
                         {
                         // Each planet loses exactly the share the spread assigned to it, which is
                         // never more than its balance because of the Mathf.Min caps.
-                        PlayerPrefs.SetInt("earth", cometGet - cometEarth);
-                        PlayerPrefs.SetInt("pluton", cometPGet - cometPluton);
-                        PlayerPrefs.SetInt("moon", cometMGet - cometMoon);
-                        PlayerPrefs.SetInt("mars", cometMaGet - cometMars);
+                        PlayerPrefs.SetInt("earth", cometEarthGet - cometEarth);
+                        PlayerPrefs.SetInt("pluton", cometPlutonGet - cometPluton);
+                        PlayerPrefs.SetInt("moon", cometMoonGet - cometMoon);
+                        PlayerPrefs.SetInt("mars", cometMarsGet - cometMars);
                         PlayerPrefs.Save();
 
                         ShopScript.instance.Bought(shopItem);
