@@ -85,8 +85,8 @@ public class InterAppScript : MonoBehaviour {
 				UnityEngine.Debug.Log(" packageManager  = NULL !");
 
 			AndroidJavaObject resolveInfo = packageManager.Call<AndroidJavaObject>("queryIntentActivities", intentObject, 0);
-			bool templist = resolveInfo.Call<bool>("isEmpty");
-			if (!templist)
+			bool isEmpty = resolveInfo.Call<bool>("isEmpty");
+			if (!isEmpty)
 			{
 				 return true;
 			}

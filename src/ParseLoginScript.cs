@@ -127,8 +127,8 @@ public class ParseLoginScript : MonoBehaviour
         string socialName = null;
         if (success) {
             //log success
-            Stats.Log("Social logged: " + ((IUserProfile)PlayGamesPlatform.Instance.localUser).userName, "accounts");
-            socialName = ((IUserProfile)PlayGamesPlatform.Instance.localUser).userName;
+            Stats.Log("Social logged: " + PlayGamesPlatform.Instance.localUser.userName, "accounts");
+            socialName = PlayGamesPlatform.Instance.localUser.userName;
         } else {
             //log failure
             Stats.Log("Social login fail", "accounts");

@@ -367,8 +367,7 @@ public class PeopleMovingScript : MonoBehaviour
 
 		if (drawingPath)
 		{
-			Vector3 mousePosition = Vector3.zero;
-			mousePosition = Input.mousePosition;
+			Vector3 mousePosition = Input.mousePosition;
 
 
 			// A single touch overrides the mouse position; with several touches the mouse value is

@@ -9,7 +9,7 @@ public class TriangleScript : MonoBehaviour {
 		
 		//Ajour de la capacite de rendu et de physique
 		gameObject.AddComponent<MeshFilter>();
-		MeshRenderer meshRenderer = (MeshRenderer)gameObject.AddComponent<MeshRenderer>();
+		MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
 		
 		// The filter was just added, so this mesh is a new empty one owned by this object.
 		Mesh mesh = GetComponent<MeshFilter>().mesh;
