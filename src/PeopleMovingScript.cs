@@ -588,10 +588,10 @@ public class PeopleMovingScript : MonoBehaviour
 		infectionScript.rigidbody.isKinematic = true;
 		infectionScript.rigidbody.detectCollisions = false;
 
-		var collisionDetectionScript = infectionScript.transform.parent.GetChild(1);
-		collisionDetectionScript.collider.enabled = false;
-		collisionDetectionScript.rigidbody.isKinematic = true;
-		collisionDetectionScript.rigidbody.detectCollisions = false;
+		var collisionDetection = infectionScript.transform.parent.GetChild(1);
+		collisionDetection.collider.enabled = false;
+		collisionDetection.rigidbody.isKinematic = true;
+		collisionDetection.rigidbody.detectCollisions = false;
 
 		// StartCoroutine fails on an inactive object, so the shrink animation only runs while the
 		// object is active.

@@ -1093,13 +1093,13 @@ public class SpawnPeopleScript : MonoBehaviour {
 		infectionScript.rigidbody.isKinematic = false;
 		infectionScript.rigidbody.detectCollisions = true;
 
-		// The child at index 1 of the dot's parent is treated as its line, and its physics must be
-		// turned back on alongside the dot's own.
-		Transform tempGameObjectLine = infectionScript.transform.parent.GetChild (1);
+		// The collision child at index 1 of the dot's parent has its physics turned back on
+		// alongside the dot's own.
+		Transform collisionDetection = infectionScript.transform.parent.GetChild (1);
 
-		tempGameObjectLine.GetComponent<Collider> ().enabled = true;
-		tempGameObjectLine.GetComponent<Rigidbody> ().isKinematic = false;
-		tempGameObjectLine.GetComponent<Rigidbody> ().detectCollisions = true;
+		collisionDetection.GetComponent<Collider> ().enabled = true;
+		collisionDetection.GetComponent<Rigidbody> ().isKinematic = false;
+		collisionDetection.GetComponent<Rigidbody> ().detectCollisions = true;
 		
 		// Pooled dots are reset to face the camera at 270 degrees on X, then given a random
 		// heading around Y.
