@@ -155,28 +155,28 @@ public class PeopleMovingScript : MonoBehaviour
 		if (path.Count == 0)
 			return;
 
-		Vector3 newPoint;
+		Vector3 mirroredMovement;
 		// A target on a vertical wall flips the x component and one on a horizontal wall flips y,
 		// sending this person off roughly mirrored from the one that pushed it.
 		if (path[0].x == halfScreenWidth || path[0].x == -halfScreenWidth)
 		{
 			// If the one to push is heading to the right or left
-			newPoint = new Vector3(-oldMovement.x, oldMovement.y, oldMovement.z);
+			mirroredMovement = new Vector3(-oldMovement.x, oldMovement.y, oldMovement.z);
 		}
 		else if (path[0].y == halfScreenHeight || path[0].y == -halfScreenHeight)
 		{
 			// If the one to push is heading to the top or bottom
-			newPoint = new Vector3(oldMovement.x, -oldMovement.y, oldMovement.z);
+			mirroredMovement = new Vector3(oldMovement.x, -oldMovement.y, oldMovement.z);
 		}
 
 		else
 		{
-			newPoint = Vector3.zero;
+			mirroredMovement = Vector3.zero;
 
 		}
-		Vector3 novoPonto = newPoint + path[0];
+		Vector3 newPoint = mirroredMovement + path[0];
 		ClearPath();
-		path.Add(novoPonto);
+		path.Add(newPoint);
 	}
 
 
